@@ -21,9 +21,9 @@ namespace NetWiCoSimpleUDPClient
             Boolean getFast = false;
 
             //1. argument určuje vyhledávaná konexi
-            if (args.Length > 0 && args[0].ToString().Length > 0)
+            if (args.Length > 0 && args[0].Length > 0)
             {
-                netName = args[0].ToString();
+                netName = args[0];
                 Console.WriteLine("Načítám hodnotu z váhy {0}", netName);
             }
             else
